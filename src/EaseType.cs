@@ -1,0 +1,6 @@
+public enum EaseType
+{
+	Linear,
+	QuadIn,
+	QuadOut
+}
