@@ -1,19 +1,15 @@
 /// <summary>
-/// Turns a wall tile into floor with the carried item, which is used up, in a single frame.
+/// Turns a wall tile into floor as digging does, using up the carried item, in a single frame.
 /// </summary>
-public class PlayerActionBuildBridge : PlayerAction
+public class PlayerActionBuildBridge : PlayerActionDig
 {
-	private TilePosition target;
-	
-	public PlayerActionBuildBridge(TilePosition target)
+	public PlayerActionBuildBridge(TilePosition target) : base(target)
 	{
-		this.target = target;
 	}
 	
 	public override bool Update()
 	{
-		SingletonMonoBehaviour<GameManager>.Instance.RemoveWall(target);
 		Player.CarryItem(ItemType.None, 0);
-		return true;
+		return base.Update();
 	}
 }
