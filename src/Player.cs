@@ -15,7 +15,7 @@ public class Player : MonoBehaviourBase
 	
 	public bool PlayerCharacter { get; set; }
 	public TilePosition TilePosition { get; set; }
-	public ItemType CarriedItemType { get; private set; }
+	public ItemType CarriedItemType { get { return carriedItem == null ? ItemType.None : carriedItem.type; } }
 	public int CarriedItemId { get; private set; }
 	
 	/// <summary>
@@ -62,7 +62,6 @@ public class Player : MonoBehaviourBase
 		{
 			Destroy(carriedItem.gameObject);
 		}
-		CarriedItemType = itemType;
 		CarriedItemId = itemId;
 		if (itemType != ItemType.None)
 		{
