@@ -269,7 +269,10 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	}
 	
 	void OnPlayerIOMessage(object sender, Message m) {
-		messageList.Add(m);
+		lock (messageList)
+		{
+			messageList.Add(m);
+		}
 	}
 	
 	void OnDisconnect(object sender, string message)
@@ -280,8 +283,14 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 	
 	void FixedUpdate()
 	{
-		// Messages are handled in arrival order, then the list is cleared in one go.
-		foreach (Message m in messageList) {
+		// Messages are handled in arrival order, each taken off the list before it is handled.
+		while (messageList.Count > 0) {
+			Message m;
+			lock (messageList)
+			{
+				m = messageList[0];
+				messageList.RemoveAt(0);
+			}
 			if (!m.Type.Equals("TorchStrength"))
 			{
 				Debug.Log("Message: " + m.Type);
@@ -341,7 +350,6 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 				break;
 			}
 		}
-		messageList.Clear();
 	}
 	
 	private void ExecuteAction(Message m)

@@ -134,7 +134,7 @@ public class GameTests : IDisposable
 	public void ItemsLieOnTheFloorUntilRemoved()
 	{
 		Start();
-		Send("ItemOnFloor 1 3 2 1");
+		Send("ItemOnFloor 1 3 2 1\nRemoveItemFromFloor 9");
 		StepUntil(() => Game.IsItemAtPosition(Tile(3, 2)));
 		Send("RemoveItemFromFloor 1");
 		StepUntil(() => !Game.IsItemAtPosition(Tile(3, 2)));
