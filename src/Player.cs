@@ -72,10 +72,18 @@ public class Player : MonoBehaviourBase
 	
 	void Update()
 	{
-		// One action at a time, one step a frame, until it is done.
-		if (actions.Count > 0 && actions.Peek().Update())
+		// One action at a time, one step a frame, until it is done or throws.
+		bool done = true;
+		try
 		{
-			actions.Dequeue();
+			done = actions.Count > 0 && actions.Peek().Update();
+		}
+		finally
+		{
+			if (done)
+			{
+				actions.Dequeue();
+			}
 		}
 	}
 }

@@ -146,7 +146,7 @@ public class GameTests : IDisposable
 	{
 		Start();
 		Send($"ItemOnFloor 1 2 1 1\nPlayerJoined 77 1 1 hello 0 0\nPlayerJoined {id} 3 3 me 0 0\nActionMove {id} 1 3");
-		Send("ActionMove 77 3 1\nActionTextSet 77 hi\nActionTextNewLine 77\nActionTextSet 77 there\nActionDig 77 4 1\nActionGetItem 77 1\nActionDropItem 77 3 2");
+		Send("ActionGetItem 77 9\nActionMove 77 3 1\nActionTextSet 77 hi\nActionTextNewLine 77\nActionTextSet 77 there\nActionDig 77 4 1\nActionGetItem 77 1\nActionDropItem 77 3 2");
 		StepUntil(() => Game.IsItemAtPosition(Tile(3, 2)));
 		Assert.Equal(new Vector2(3, 1), (Vector2)Find("77").transform.position);
 		Assert.Equal("hi\nthere", Find("77").textMesh.text);
