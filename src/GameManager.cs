@@ -97,6 +97,7 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
 		gameOverText.text = String.Empty;
 		errorText.text = String.Empty;
 		errorRetryCountdown = new Countdown(5.0f);
+		errorRetryCountdown.TimeLeft = 0.0f;
 		
 		FindGoalPosition();
 	}
