@@ -12,7 +12,7 @@ public class PlayerActionMove : PlayerAction
     public PlayerActionMove(TilePosition target)
     {
         this.targetTilePosition = target;
-        this.targetPositionWorld = (Vector3)SingletonMonoBehaviour<GameManager>.Instance.TileToWorldPosition(target);
+        this.targetPositionWorld = SingletonMonoBehaviour<GameManager>.Instance.TileToWorldPosition(target);
     }
     
     public override bool Update()
@@ -21,16 +21,16 @@ public class PlayerActionMove : PlayerAction
         // still moving.
         this.Player.TilePosition = this.targetTilePosition;
         bool result = false;
-        Vector3 vector = this.targetPositionWorld - this.Player.transform.position;
-        float num = this.Player.movementSpeed * Time.deltaTime;
+        Vector3 toTarget = this.targetPositionWorld - this.Player.transform.position;
+        float step = this.Player.movementSpeed * Time.deltaTime;
         // Clamping the step to the remaining distance stops overshoot; at speed 4 and 0.02s per
         // frame, a 0.05 gap ends in one step of 0.05.
-        if (num >= vector.magnitude)
+        if (step >= toTarget.magnitude)
         {
-            num = vector.magnitude;
+            step = toTarget.magnitude;
             result = true;
         }
-        this.Player.transform.position = this.Player.transform.position + vector.normalized * num;
+        this.Player.transform.position = this.Player.transform.position + toTarget.normalized * step;
         return result;
     }
 }
